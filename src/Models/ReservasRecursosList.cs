@@ -129,6 +129,7 @@ order by r.DATAINICIO, r.DATAFIM, t.NOME, b.NOME;";
                             EventInformation = new DetalhesRecurso
                             {
                                 Responsavel = BDUtils.AsString(reader, "RESPONSAVEL"),
+                                DataReserva = BDUtils.AsNullableDateTime(reader, "DATARESERVA"),
                                 Complemento = BDUtils.AsString(reader, "COMPLEMENTO"),
                                 NomeAtividade = reader["ATIVIDADEAGENDADA"].ToString()
                             }

@@ -29,7 +29,7 @@ namespace CalendarioReservas.Models
         /// <summary>
         /// Two nulls are equal; otherwise the comparison uses the first object's Equals.
         /// </summary>
-        public static bool NullAwareEquals(object obj1, object obj2)
+        public static bool NullAwareEquals(this object obj1, object obj2)
         {
             if (obj1 == null && obj2 == null)
                 return true;
