@@ -162,7 +162,7 @@ order by r.DATAINICIO, r.DATAFIM, t.NOME, b.NOME;";
                                 NomeSala = BDUtils.AsString(reader, "SALA"),
                                 TipoSala = new TipoSala
                                 {
-                                    CodTipoSala = BDUtils.AsInt16(reader, "CODTIPOSALA"),
+                                    CodTipoSala = BDUtils.AsNullableInt16(reader, "CODTIPOSALA"),
                                     Nome = BDUtils.AsString(reader, "TIPOSALA")
                                 }
                             };

@@ -78,7 +78,7 @@ static class Banco
         Sala("102", 4, null);
     }
 
-    public static void Sala(string codsala, short tipo, string permiteReserva, short filial = 7)
+    public static void Sala(string codsala, short? tipo, string permiteReserva, short filial = 7)
     {
         Insere("SSALA", 1, filial, "P1", "B1", codsala, tipo, "Sala " + codsala, permiteReserva);
     }

@@ -126,9 +126,12 @@ public class FeedTests
         Banco.Reserva(700, 1, "102", Segunda.AddHours(14), Segunda.AddHours(16), null);
         Banco.Insere("SRESERVARECURSO", 1, 800, 7, 10, 700, 1, 2, Segunda.AddHours(14), Segunda.AddHours(16), new DateTime(2026, 2, 20, 10, 0, 0), "Levar cabo");
         Banco.Insere("SRESERVARECURSO", 1, 801, 7, 30, null, 1, 2, Segunda.AddHours(15), Segunda.AddHours(17), null, null);
+        Banco.Sala("104", null, "S");
+        Banco.Reserva(701, 1, "104", Segunda.AddHours(18), Segunda.AddHours(19), null);
+        Banco.Insere("SRESERVARECURSO", 1, 802, 7, 30, 701, 1, 2, Segunda.AddHours(18), Segunda.AddHours(19), null, null);
 
         var eventos = Site.Json("Dados/ReservasRecursos?" + Semana);
-        Assert.Equal(new[] { "800", "801" }, Site.Lista(eventos, "id"));
+        Assert.Equal(new[] { "800", "801", "802" }, Site.Lista(eventos, "id"));
         var projetor = eventos[0];
         Assert.Equal("Recurso: Projetor Epson", projetor.GetProperty("title").GetString());
         Assert.Equal("fc-event-recurso", projetor.GetProperty("className").GetString());
@@ -140,6 +143,7 @@ public class FeedTests
         Assert.Equal("Levar cabo", detalhes.GetProperty("complemento").GetString());
         Assert.Equal(new DateTime(2026, 2, 20, 10, 0, 0), Site.Data(detalhes.GetProperty("dataReserva")));
         Assert.False(eventos[1].TryGetProperty("roomInformation", out _));
+        Assert.Equal("Sala 104", eventos[2].GetProperty("roomInformation").GetProperty("sala").GetString());
     }
 
     [Fact]
