@@ -256,8 +256,8 @@ class Conexao
     }
 
     /// <summary>
-    /// Runs the translated query on PostgreSQL and writes every result set; a PostgreSQL error
-    /// becomes an ERROR token, so that the client gets a SqlException.
+    /// Runs the translated query on PostgreSQL and writes its result; an error becomes an ERROR
+    /// token, so that the client gets a SqlException.
     /// </summary>
     Escritor Executa(string tsql, List<NpgsqlParameter> parametros, bool rpc)
     {
@@ -269,22 +269,16 @@ class Conexao
             if (parametros != null)
                 cmd.Parameters.AddRange(parametros.ToArray());
             using var leitor = cmd.ExecuteReader();
-            do
+            long linhas = 0;
+            if (leitor.FieldCount > 0)
             {
-                long linhas = 0;
-                if (leitor.FieldCount > 0)
-                {
-                    EscreveColunas(w, leitor);
-                    while (leitor.Read())
-                    {
-                        EscreveLinha(w, leitor);
-                        linhas++;
-                    }
-                }
-                Fim(w, rpc ? (byte)0xFF : (byte)0xFD, 0x0010, linhas);
-            } while (leitor.NextResult());
+                EscreveColunas(w, leitor);
+                for (; leitor.Read(); linhas++)
+                    EscreveLinha(w, leitor);
+            }
+            Fim(w, rpc ? (byte)0xFF : (byte)0xFD, 0x0010, linhas);
         }
-        catch (Exception e) when (e is NpgsqlException || e is InvalidOperationException || e is NotSupportedException)
+        catch (Exception e)
         {
             w = new Escritor();
             var texto = e.Message;
