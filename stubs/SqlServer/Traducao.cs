@@ -15,6 +15,8 @@ public static class Traducao
     static readonly Regex ForXml = new Regex(@"for\s+xml\s+path\s*\([^)]*\)\s*,\s*type\s*(\))\s*\.\s*value\s*\([^)]*\)", Opcoes);
     static readonly Regex From = new Regex(@"\Gfrom\b", Opcoes);
     static readonly Regex OrderBy = new Regex(@"\Gorder\s+by\b", Opcoes);
+    static readonly Regex WithinGroup = new Regex(@"\G\s*within\s+group\s*\(\s*order\s+by\b", Opcoes);
+    static readonly Regex Apelido = new Regex(@"\G\s*(as\s+)?\w+", Opcoes);
 
     public static string Traduz(string tsql)
     {
@@ -176,7 +178,7 @@ public static class Traducao
         foreach (var m in DoFimAoInicio(s, @"\bstring_agg\s*\("))
         {
             int fecha = Fecha(s, m.Index + m.Length - 1);
-            var grupo = new Regex(@"\G\s*within\s+group\s*\(\s*order\s+by\b", Opcoes).Match(s, fecha + 1);
+            var grupo = WithinGroup.Match(s, fecha + 1);
             if (!grupo.Success)
                 continue;
             int fechaGrupo = Fecha(s, s.IndexOf('(', grupo.Index));
@@ -192,7 +194,7 @@ public static class Traducao
         foreach (var m in DoFimAoInicio(s, @"\bouter\s+apply\s*\("))
         {
             int fecha = Fecha(s, m.Index + m.Length - 1);
-            var apelido = new Regex(@"\G\s*(as\s+)?\w+", Opcoes).Match(s, fecha + 1);
+            var apelido = Apelido.Match(s, fecha + 1);
             int fim = apelido.Index + apelido.Length;
             s = s.Substring(0, m.Index) + "left join lateral (" + s.Substring(m.Index + m.Length, fim - m.Index - m.Length) + " on true" + s.Substring(fim);
         }
