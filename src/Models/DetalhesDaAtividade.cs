@@ -64,12 +64,12 @@ namespace CalendarioReservas.Models
 
         public override int GetHashCode()
         {
-            // base.GetHashCode is the object identity hash, so two equal instances usually get
-            // different hashes; any null member also makes this throw.
-            return base.GetHashCode() ^ this.TipoAtividade.GetHashCode()
-                ^ this.NomeAtividade.GetHashCode()
+            // Built from the compared members only, as Equals reads them: a null member counts
+            // as 0 and RecursosAdicionais by its items, so equal instances get equal hashes.
+            return (this.TipoAtividade?.GetHashCode() ?? 0)
+                ^ (this.NomeAtividade?.GetHashCode() ?? 0)
                 ^ this.ClassName.GetHashCode()
-                ^ this.RecursosAdicionais.GetHashCode()
+                ^ (this.RecursosAdicionais == null ? 0 : string.Join(";", this.RecursosAdicionais).GetHashCode())
                 ^ this.TituloEvento.GetHashCode();
         }
 
@@ -134,9 +134,9 @@ namespace CalendarioReservas.Models
         public override int GetHashCode()
         {
             return base.GetHashCode()
-                ^ this.Turma.GetHashCode()
-                ^ this.Disciplina.GetHashCode()
-                ^ this.Professor.GetHashCode()
+                ^ (this.Turma?.GetHashCode() ?? 0)
+                ^ (this.Disciplina?.GetHashCode() ?? 0)
+                ^ (this.Professor?.GetHashCode() ?? 0)
                 ^ this.QtdeAlunos;
         }
 
@@ -174,9 +174,9 @@ namespace CalendarioReservas.Models
         public override int GetHashCode()
         {
             return base.GetHashCode()
-                ^ this.Responsavel.GetHashCode()
+                ^ (this.Responsavel?.GetHashCode() ?? 0)
                 ^ this.DataReserva.GetHashCode()
-                ^ this.Complemento.GetHashCode();
+                ^ (this.Complemento?.GetHashCode() ?? 0);
         }
 
         public AtividadeAgendada()
@@ -213,9 +213,9 @@ namespace CalendarioReservas.Models
         public override int GetHashCode()
         {
             return base.GetHashCode()
-                ^ this.Responsavel.GetHashCode()
+                ^ (this.Responsavel?.GetHashCode() ?? 0)
                 ^ this.DataReserva.GetHashCode()
-                ^ this.Complemento.GetHashCode();
+                ^ (this.Complemento?.GetHashCode() ?? 0);
         }
 
         public AtividadeTFCAgendada()
@@ -248,7 +248,7 @@ namespace CalendarioReservas.Models
         public override int GetHashCode()
         {
             return base.GetHashCode()
-                ^ this.Responsavel.GetHashCode()
+                ^ (this.Responsavel?.GetHashCode() ?? 0)
                 ^ this.DataReserva.GetHashCode();
         }
 
@@ -288,9 +288,9 @@ namespace CalendarioReservas.Models
             if (base.Equals(obj))
             {
                 var o = (DetalhesRecurso)obj;
-                // DataReserva is not compared here although it feeds the hash code.
                 return this.Recurso.Equals(o.Recurso)
                     && this.Responsavel == o.Responsavel
+                    && this.DataReserva == o.DataReserva
                     && this.Complemento == o.Complemento;
             }
             else
@@ -301,9 +301,9 @@ namespace CalendarioReservas.Models
         {
             return base.GetHashCode()
                 ^ this.Recurso.GetHashCode()
-                ^ this.Responsavel.GetHashCode()
+                ^ (this.Responsavel?.GetHashCode() ?? 0)
                 ^ this.DataReserva.GetHashCode()
-                ^ this.Complemento.GetHashCode();
+                ^ (this.Complemento?.GetHashCode() ?? 0);
         }
 
         public DetalhesRecurso()

@@ -45,12 +45,12 @@ namespace CalendarioReservas.Models
 
         public override int GetHashCode()
         {
-            // Uses the identity hash and throws when any field, including TipoRecurso, is null.
-            return base.GetHashCode()
-                ^ this.IdBem.GetHashCode()
-                ^ this.CodBem.GetHashCode()
-                ^ this.Nome.GetHashCode()
-                ^ this.TipoRecurso.GetHashCode();
+            // Built from the fields that Equals compares; a null field, TipoRecurso included,
+            // counts as 0.
+            return (this.IdBem?.GetHashCode() ?? 0)
+                ^ (this.CodBem?.GetHashCode() ?? 0)
+                ^ (this.Nome?.GetHashCode() ?? 0)
+                ^ (this.TipoRecurso?.GetHashCode() ?? 0);
         }
     }
 }

@@ -65,17 +65,17 @@ namespace CalendarioReservas.Models
 
         public override int GetHashCode()
         {
-            // Uses the identity hash and throws when any field, including TipoSala, is null.
-            return base.GetHashCode()
-                ^ this.CodCampus.GetHashCode()
-                ^ this.Campus.GetHashCode()
-                ^ this.CodPredio.GetHashCode()
-                ^ this.Predio.GetHashCode()
-                ^ this.CodBloco.GetHashCode()
-                ^ this.Bloco.GetHashCode()
-                ^ this.CodSala.GetHashCode()
-                ^ this.NomeSala.GetHashCode()
-                ^ this.TipoSala.GetHashCode();
+            // Built from the fields that Equals compares; a null field, TipoSala included,
+            // counts as 0.
+            return (this.CodCampus?.GetHashCode() ?? 0)
+                ^ (this.Campus?.GetHashCode() ?? 0)
+                ^ (this.CodPredio?.GetHashCode() ?? 0)
+                ^ (this.Predio?.GetHashCode() ?? 0)
+                ^ (this.CodBloco?.GetHashCode() ?? 0)
+                ^ (this.Bloco?.GetHashCode() ?? 0)
+                ^ (this.CodSala?.GetHashCode() ?? 0)
+                ^ (this.NomeSala?.GetHashCode() ?? 0)
+                ^ (this.TipoSala?.GetHashCode() ?? 0);
         }
     }
 }

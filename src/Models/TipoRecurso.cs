@@ -30,8 +30,8 @@ namespace CalendarioReservas.Models
 
         public override int GetHashCode()
         {
-            // This throws if CodTipoRecurso or Nome is null.
-            return base.GetHashCode() ^ CodTipoRecurso.GetHashCode() ^ Nome.GetHashCode();
+            // Built from code and name, as Equals compares them; a null one counts as 0.
+            return (CodTipoRecurso?.GetHashCode() ?? 0) ^ (Nome?.GetHashCode() ?? 0);
         }
     }
 }

@@ -24,11 +24,11 @@ namespace CalendarioReservas.Models
         }
 
         /// <summary>
-        /// This throws when Nome is null.
+        /// Built from code and name, as Equals compares them; a null name counts as 0.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ CodTipoSala.GetHashCode() ^ Nome.GetHashCode();
+            return CodTipoSala.GetHashCode() ^ (Nome?.GetHashCode() ?? 0);
         }
     }
 }
