@@ -1,7 +1,6 @@
 using System;
 using System.Web.Mvc;
 using CalendarioReservas.Models;
-using CalendarioReservas.Controllers;
 
 namespace CalendarioReservas.Controllers
 {

@@ -24,8 +24,8 @@ namespace CalendarioReservas.Controllers
         /// </summary>
         public ContentResult TiposRecurso()
         {
-            TiposRecursoList tiporecurso = TiposRecursoList.GetTiposRecurso();
-            return CalendarioReservasJsonSerializer<TiposRecursoList>.Serializa(tiporecurso);
+            TiposRecursoList tiposrecursolist = TiposRecursoList.GetTiposRecurso();
+            return CalendarioReservasJsonSerializer<TiposRecursoList>.Serializa(tiposrecursolist);
         }
 
         public ActionResult PreencheVariaveis()

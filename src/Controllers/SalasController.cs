@@ -17,8 +17,8 @@ namespace CalendarioReservas.Controllers
         /// </summary>
         public ContentResult ListaSalas(DateTime? start, DateTime? end, string codcampus, string codpredio, string codbloco, string codsala, short? codtiposala)
         {
-            SalasList saslaslist = SalasList.GetSalas(start, end, codcampus, codpredio, codbloco, codsala, codtiposala);
-            return CalendarioReservasJsonSerializer<SalasList>.Serializa(saslaslist);
+            SalasList salaslist = SalasList.GetSalas(start, end, codcampus, codpredio, codbloco, codsala, codtiposala);
+            return CalendarioReservasJsonSerializer<SalasList>.Serializa(salaslist);
         }
 
         /// <summary>
@@ -26,8 +26,8 @@ namespace CalendarioReservas.Controllers
         /// </summary>
         public ContentResult TiposSala()
         {
-            TiposSalaList tiposslist = TiposSalaList.GetTiposSala();
-            return CalendarioReservasJsonSerializer<TiposSalaList>.Serializa(tiposslist);
+            TiposSalaList tipossalalist = TiposSalaList.GetTiposSala();
+            return CalendarioReservasJsonSerializer<TiposSalaList>.Serializa(tipossalalist);
         }
 
         public ActionResult PreencheVariaveis()

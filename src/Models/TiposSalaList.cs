@@ -30,13 +30,13 @@ order by NOME;";
                 {
                     while (reader.Read())
                     {
-                        TipoSala sala = new TipoSala();
+                        TipoSala tiposala = new TipoSala();
                         // The column comes from an inner join, so it is expected to be non-null
                         // here.
-                        sala.CodTipoSala = BDUtils.AsInt16(reader, "CODTIPOSALA");
-                        sala.Nome = BDUtils.AsString(reader, "TIPOSALA");
+                        tiposala.CodTipoSala = BDUtils.AsInt16(reader, "CODTIPOSALA");
+                        tiposala.Nome = BDUtils.AsString(reader, "TIPOSALA");
 
-                        tiposlist.Add(sala);
+                        tiposlist.Add(tiposala);
                     }
                 }
             }
