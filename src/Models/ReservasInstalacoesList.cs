@@ -21,9 +21,9 @@ namespace CalendarioReservas.Models
         /// <param name="codpredio">Código do prédio</param>
         /// <param name="codbloco">Código do bloco</param>
         /// <param name="codsala">Código da sala</param>
-        /// <param name="tiposala">Tipo da sala</param>
+        /// <param name="codtiposala">Tipo da sala</param>
         protected void CarregaReservasInstalacoes(DateTime start, DateTime end,
-            string codcampus, string codpredio, string codbloco, string codsala, short? tiposala)
+            string codcampus, string codpredio, string codbloco, string codsala, short? codtiposala)
         {
             // Math.Abs makes the check ignore the order of start and end, and .Days counts only
             // whole days, so a 23-hour span gives 0 and is rejected while a span of 1 day and 2
@@ -281,7 +281,7 @@ order by x.CODTIPOSALA, x.CAMPUS, x.CODPREDIO, x.CODBLOCO, x.CODSALA, x.TIPO, x.
                 BDUtils.AdicionaParametro(cmd, "XCODPREDIO", DbType.String, Utils.ValueOrDbNull(codpredio));
                 BDUtils.AdicionaParametro(cmd, "XCODBLOCO", DbType.String, Utils.ValueOrDbNull(codbloco));
                 BDUtils.AdicionaParametro(cmd, "XCODSALA", DbType.String, Utils.ValueOrDbNull(codsala));
-                BDUtils.AdicionaParametro(cmd, "XCODTIPOSALA", DbType.String, Utils.ValueOrDbNull(tiposala));
+                BDUtils.AdicionaParametro(cmd, "XCODTIPOSALA", DbType.String, Utils.ValueOrDbNull(codtiposala));
 
                 // recupera listagem
                 using (IDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
@@ -408,7 +408,7 @@ order by x.CODTIPOSALA, x.CAMPUS, x.CODPREDIO, x.CODBLOCO, x.CODSALA, x.TIPO, x.
                 case "P":
                     // For lesson plans the query always returns RECURSOS as null, so
                     // RecursosAdicionais ends up null here.
-                    AtividadeDoPlanoDeAula oAtividadePlano = new AtividadeDoPlanoDeAula
+                    return new AtividadeDoPlanoDeAula
                     {
                         Turma = dr["CODTURMA"].ToString(),
                         Disciplina = dr["DISCIPLINA"].ToString(),
@@ -417,13 +417,12 @@ order by x.CODTIPOSALA, x.CAMPUS, x.CODPREDIO, x.CODBLOCO, x.CODSALA, x.TIPO, x.
               dr["RECURSOS"].ToString().Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries),
                         QtdeAlunos = dr["QTDEALUNOS"] is DBNull ? 0 : Convert.ToInt32(dr["QTDEALUNOS"])
                     };
-                    return oAtividadePlano;
 
                 case "A":
                     // RECURSOS is the list of resource names sorted and joined with commas by the
                     // query; splitting it with RemoveEmptyEntries returns one entry per resource,
                     // and no resources gives null.
-                    AtividadeAgendada oAtividadeAgendada = new AtividadeAgendada
+                    return new AtividadeAgendada
                     {
                         NomeAtividade = dr["ATIVIDADEAGENDADA"].ToString(),
                         Responsavel = dr["RESPONSAVEL"].ToString(),
@@ -432,12 +431,11 @@ order by x.CODTIPOSALA, x.CAMPUS, x.CODPREDIO, x.CODBLOCO, x.CODSALA, x.TIPO, x.
               dr["RECURSOS"].ToString().Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries),
                         Complemento = dr["DESCRICAOATIVIDADEAGENDADA"].ToString()
                     };
-                    return oAtividadeAgendada;
 
                 // Read from the same columns as "A", only the resulting type differs, so changes
                 // to one branch usually need to be made in the other as well.
                 case "T":
-                    AtividadeTFCAgendada oAtividadeTFCAgendada = new AtividadeTFCAgendada
+                    return new AtividadeTFCAgendada
                     {
                         NomeAtividade = dr["ATIVIDADEAGENDADA"].ToString(),
                         Responsavel = dr["RESPONSAVEL"].ToString(),
@@ -446,7 +444,6 @@ order by x.CODTIPOSALA, x.CAMPUS, x.CODPREDIO, x.CODBLOCO, x.CODSALA, x.TIPO, x.
                         dr["RECURSOS"].ToString().Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries),
                         Complemento = dr["DESCRICAOATIVIDADEAGENDADA"].ToString()
                     };
-                    return oAtividadeTFCAgendada;
 
                 // Offered activities carry no resources or complement; the query returns null for
                 // those columns in this branch.
