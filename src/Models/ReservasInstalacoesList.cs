@@ -281,7 +281,7 @@ order by x.CODTIPOSALA, x.CAMPUS, x.CODPREDIO, x.CODBLOCO, x.CODSALA, x.TIPO, x.
                 BDUtils.AdicionaParametro(cmd, "XCODPREDIO", DbType.String, Utils.ValueOrDbNull(codpredio));
                 BDUtils.AdicionaParametro(cmd, "XCODBLOCO", DbType.String, Utils.ValueOrDbNull(codbloco));
                 BDUtils.AdicionaParametro(cmd, "XCODSALA", DbType.String, Utils.ValueOrDbNull(codsala));
-                BDUtils.AdicionaParametro(cmd, "XCODTIPOSALA", DbType.String, Utils.ValueOrDbNull(codtiposala));
+                BDUtils.AdicionaParametro(cmd, "XCODTIPOSALA", DbType.Int16, Utils.ValueOrDbNull(codtiposala));
 
                 // recupera listagem
                 using (IDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection))

@@ -208,9 +208,7 @@ order by CAMPUS, PREDIO, BLOCO, SALA, TIPOSALA;";
                 BDUtils.AdicionaParametro(cmd, "XCODPREDIO", System.Data.DbType.String, Utils.ValueOrDbNull(codpredio));
                 BDUtils.AdicionaParametro(cmd, "XCODBLOCO", System.Data.DbType.String, Utils.ValueOrDbNull(codbloco));
                 BDUtils.AdicionaParametro(cmd, "XCODSALA", System.Data.DbType.String, Utils.ValueOrDbNull(codsala));
-                // This is declared as a string, but the value is a short and the SQL variable is a
-                // smallint.
-                BDUtils.AdicionaParametro(cmd, "XCODTIPOSALA", System.Data.DbType.String, Utils.ValueOrDbNull(codtiposala));
+                BDUtils.AdicionaParametro(cmd, "XCODTIPOSALA", System.Data.DbType.Int16, Utils.ValueOrDbNull(codtiposala));
 
                 // CloseConnection closes the connection when the reader is disposed, so the
                 // connection returned with the command does not stay open.
